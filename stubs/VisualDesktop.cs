@@ -15,7 +15,7 @@ static void Main(string[] a){
   Func<int,int,string> r=(o,ok)=>ok==0?"":" "+string.Join(" ",new[]{0,4,8,12}.Select(i=>v.ReadSingle(o+i)));
   int seq=0;string last=null;
   for(var live=true;live;Thread.Sleep(10)){
-   live=t.IsAlive;if(v.ReadInt32(8)==seq)continue;seq=v.ReadInt32(8);
+   live=t.IsAlive;int q=v.ReadInt32(8);if(q==seq)continue;seq=q;
    int ok=v.ReadInt32(12),w=v.ReadInt32(64),n=v.ReadInt32(92);
    var s=$"ok {ok} kind {v.ReadInt32(16)}{r(24,ok)} win {w}{r(72,w)} sel {n}"+string.Concat(Enumerable.Range(0,n).Select(i=>r(96+i*16,1)));
    if(s!=last)Console.WriteLine(last=s);
