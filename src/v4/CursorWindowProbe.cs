@@ -51,7 +51,7 @@ static int Classify(AutomationElement e,double sa,out Rect rr){
  AutomationElement fixed_=null,text=null,container=null;
  for(int d=0;e!=null&&d<5;d++){
   var r=e.Current.BoundingRectangle;var t=e.Current.ControlType;var a=r.IsEmpty?0:r.Width*r.Height;
-  if(IsInteractive(t)&&a>400&&a<sa*.38) fixed_=e;
+  if(IsInteractive(t)&&a>400&&a<sa*.38&&fixed_==null) fixed_=e;
   if(IsTextual(t)&&a>250&&a<sa*.42&&text==null) text=e;
   if((t==ControlType.Group||t==ControlType.Pane||t==ControlType.Custom)&&a>2500&&a<sa*.22&&container==null) container=e;
   e=wk.GetParent(e);
