@@ -48,15 +48,15 @@ static int Classify(AutomationElement e,double sa,out Rect rr){
  rr=Rect.Empty;
  try{
  var wk=TreeWalker.RawViewWalker;
- AutomationElement fixed_=null,text=null,container=null;
+ AutomationElement interactive=null,text=null,container=null;
  for(int d=0;e!=null&&d<5;d++){
   var r=e.Current.BoundingRectangle;var t=e.Current.ControlType;var a=r.IsEmpty?0:r.Width*r.Height;
-  if(IsInteractive(t)&&a>400&&a<sa*.38&&fixed_==null) fixed_=e;
+  if(IsInteractive(t)&&a>400&&a<sa*.38&&interactive==null) interactive=e;
   if(IsTextual(t)&&a>250&&a<sa*.42&&text==null) text=e;
   if((t==ControlType.Group||t==ControlType.Pane||t==ControlType.Custom)&&a>2500&&a<sa*.22&&container==null) container=e;
   e=wk.GetParent(e);
  }
- var best=fixed_??text??container;if(best==null)return 0;
+ var best=interactive??text??container;if(best==null)return 0;
  rr=best.Current.BoundingRectangle;if(rr.IsEmpty)return 0;return IsInteractive(best.Current.ControlType)?2:IsTextual(best.Current.ControlType)?3:2;
  }catch{return 0;}
 }
@@ -68,12 +68,12 @@ static double[] SelectionRects(){
   try{
    object o;
    if(focused.TryGetCurrentPattern(System.Windows.Automation.TextPattern.Pattern,out o)){
-    var tp=(System.Windows.Automation.TextPattern)o;var outBox=new System.Collections.Generic.List<double>();
+    var tp=(System.Windows.Automation.TextPattern)o;var boxes=new System.Collections.Generic.List<double>();
     foreach(var rg in tp.GetSelection()){
      var rs=rg.GetBoundingRectangles();
-     foreach(var rr in rs){if(rr.IsEmpty||double.IsNaN(rr.X)||double.IsNaN(rr.Y)||rr.Width<2||rr.Height<2)continue;if(outBox.Count>=64)break;outBox.Add(rr.X);outBox.Add(rr.Y);outBox.Add(rr.Width);outBox.Add(rr.Height);}
+     foreach(var rr in rs){if(rr.IsEmpty||double.IsNaN(rr.X)||double.IsNaN(rr.Y)||rr.Width<2||rr.Height<2)continue;if(boxes.Count>=64)break;boxes.Add(rr.X);boxes.Add(rr.Y);boxes.Add(rr.Width);boxes.Add(rr.Height);}
     }
-    if(outBox.Count>0)return outBox.ToArray();
+    if(boxes.Count>0)return boxes.ToArray();
    }
   }catch{}
   focused=wk.GetParent(focused);
