@@ -1,13 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO.MemoryMappedFiles;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Automation;
-using System.Windows.Automation.Text;
 class CursorWindowProbe {
 const string MapName = @"Local\VisualDesktopSemantic_v4";
 [StructLayout(LayoutKind.Sequential)] struct CursorPoint { public int X,Y; }
@@ -67,8 +66,8 @@ static double[] SelectionRects(){
  for(int d=0;focused!=null&&d<10;d++){
   try{
    object o;
-   if(focused.TryGetCurrentPattern(System.Windows.Automation.TextPattern.Pattern,out o)){
-    var tp=(System.Windows.Automation.TextPattern)o;var boxes=new System.Collections.Generic.List<double>();
+   if(focused.TryGetCurrentPattern(TextPattern.Pattern,out o)){
+    var tp=(TextPattern)o;var boxes=new List<double>();
     foreach(var rg in tp.GetSelection()){
      var rs=rg.GetBoundingRectangles();
      foreach(var rr in rs){if(rr.IsEmpty||double.IsNaN(rr.X)||double.IsNaN(rr.Y)||rr.Width<2||rr.Height<2)continue;if(boxes.Count>=64)break;boxes.Add(rr.X);boxes.Add(rr.Y);boxes.Add(rr.Width);boxes.Add(rr.Height);}
