@@ -69,8 +69,7 @@ static double[] SelectionRects(){
    if(focused.TryGetCurrentPattern(TextPattern.Pattern,out o)){
     var tp=(TextPattern)o;var boxes=new List<double>();
     foreach(var rg in tp.GetSelection()){
-     var rs=rg.GetBoundingRectangles();
-     foreach(var rr in rs){if(rr.IsEmpty||double.IsNaN(rr.X)||double.IsNaN(rr.Y)||rr.Width<2||rr.Height<2)continue;if(boxes.Count>=64)break;boxes.Add(rr.X);boxes.Add(rr.Y);boxes.Add(rr.Width);boxes.Add(rr.Height);}
+     foreach(var rr in rg.GetBoundingRectangles()){if(rr.IsEmpty||double.IsNaN(rr.X)||double.IsNaN(rr.Y)||rr.Width<2||rr.Height<2)continue;if(boxes.Count>=64)break;boxes.Add(rr.X);boxes.Add(rr.Y);boxes.Add(rr.Width);boxes.Add(rr.Height);}
     }
     if(boxes.Count>0)return boxes.ToArray();
    }
